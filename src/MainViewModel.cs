@@ -39,11 +39,10 @@ namespace SupportCollector
             get { return _from; }
             set
             {
-                // These checks compare the stored _from, not the incoming value, so each warning
-                // reflects the previous date; the new value is stored either way.
-                if (_from > DateTime.Today)
+                // These checks compare the incoming value; it is stored either way.
+                if (value > DateTime.Today)
                     MessageBox.Show("Der Zeitraum kann nicht in der Zukunft liegen");
-                if (_from > _to)
+                if (value > _to)
                     MessageBox.Show("Das Startdatum kann nicht nach dem Enddatum sein");
                 SetProperty(ref _from, value, nameof(From));
             }
@@ -162,10 +161,9 @@ namespace SupportCollector
             this.zipper = zipper;
             this.checker = checker;
 
-            // From is set before To, so the From setter compares against a To that is still
-            // default(DateTime).
-            From = DateTime.Now.AddDays(-1);
+            // To is set before From, so the From setter compares against the real end date.
             To = DateTime.Now;
+            From = DateTime.Now.AddDays(-1);
 
             SuiteInstalled = checker.IsSuitInstalled();
             EnableSuite = checker.IsSuitInstalled();

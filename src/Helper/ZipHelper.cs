@@ -114,9 +114,9 @@ namespace SupportCollector.Helper
             {
                 DateTime lastWriteTime = File.GetLastWriteTime(sourceFilePath);
 
-                // Both bounds are inclusive and compared against local last-write time. An endDate
-                // at midnight excludes files written later that day.
-                if (lastWriteTime >= startDate && lastWriteTime <= endDate)
+                // Both bounds are inclusive and compared against local last-write time. The end
+                // date's whole day is included, as in SaveBootTimeEntriesToCsv.
+                if (lastWriteTime >= startDate && lastWriteTime <= endDate.AddDays(1))
                 {
                     string destinationFilePath = Path.Combine(destinationDirectoryPath, Path.GetFileName(sourceFilePath));
                     File.Copy(sourceFilePath, destinationFilePath);
@@ -154,7 +154,7 @@ namespace SupportCollector.Helper
             {
                 DateTime lastWriteTime = File.GetLastWriteTime(sourceFilePath);
 
-                if (lastWriteTime >= startDate && lastWriteTime <= endDate)
+                if (lastWriteTime >= startDate && lastWriteTime <= endDate.AddDays(1))
                 {
                     string destinationFilePath = Path.Combine(destinationDirectoryPath, Path.GetFileName(sourceFilePath));
                     File.Copy(sourceFilePath, destinationFilePath);
