@@ -41,7 +41,7 @@ namespace DevExpress.Mvvm
 
         public bool CanExecute(object parameter)
         {
-            return _canExecute == null || _canExecute();
+            return _canExecute();
         }
 
         public void Execute(object parameter)
