@@ -367,7 +367,11 @@ namespace SupportCollector
 
             ProgressMessage = Resources.en.MainViewModel_CreateZipAsync_Erstelle_Zip_File;
             await Task.Delay(100);
-            zipper.Compress(zipFilePath);
+            if (!zipper.Compress(zipFilePath))
+            {
+                IsLoading = true;
+                return;
+            }
 
             ProgressMessage = "Done";
             ProgressBarValue = 100;

@@ -11,7 +11,7 @@ namespace SupportCollector.Helper
     {
         static string sourceDirectoryPath = "C:\\TEMP\\Logs";
 
-        public void Compress(string zipFilePath)
+        public bool Compress(string zipFilePath)
         {
             try
             {
@@ -26,10 +26,12 @@ namespace SupportCollector.Helper
                 // The source folder is removed only after the archive was built; on any failure
                 // the catch leaves it in place.
                 DeleteDirectory(sourceDirectoryPath);
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show($"Fehler beim Erstellen der ZIP-Datei: {ex.Message}", "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
         }
 
@@ -171,7 +173,7 @@ namespace SupportCollector.Helper
 
             Directory.CreateDirectory(destinationDirectoryPath);
 
-            EventLog systemEventLog = new EventLog("System");
+            using EventLog systemEventLog = new EventLog("System");
 
             // Matches Kernel-Boot event 27 or Power-Troubleshooter event 1; && binds tighter than
             // ||, so each id is paired only with its own source. The date filter applies to both.
@@ -191,9 +193,9 @@ namespace SupportCollector.Helper
 
                 foreach (var entry in bootEntries)
                 {
-                    // Fields are written unquoted, so commas or line breaks inside Message split
-                    // or wrap the row. TimeWritten uses the current culture's date format.
-                    csvBuilder.AppendLine($"{entry.InstanceId},{entry.TimeWritten},{entry.Source},{entry.Message},{entry.Category}");
+                    // Message is quoted, with its quotes doubled, so commas or line breaks inside it
+                    // stay in its field. TimeWritten uses the current culture's date format.
+                    csvBuilder.AppendLine($"{entry.InstanceId},{entry.TimeWritten},{entry.Source},\"{entry.Message.Replace("\"", "\"\"")}\",{entry.Category}");
                 }
 
                 string csvFilePath = Path.Combine(destinationDirectoryPath, "BootTimeEntries.csv");

@@ -65,17 +65,18 @@ namespace SupportCollector.Tests
         }
 
         [Fact]
-        public void GetRiverSuiteData_AlwaysCopiesTheDocuBoardFiles()
+        public void GetRiverSuiteData_AlwaysCopiesTheDocuBoardFiles_AndIncludesTheEndDay()
         {
             var old = StartDate.AddDays(-30);
             WriteLog("suite", "DocuBoardBLL.txt", old);
             WriteLog("suite", "DocuBoardDAL.txt", old);
             WriteLog("suite", "DocuBoardUI.txt", StartDate.AddDays(1));
             WriteLog("suite", "other.log", old);
+            WriteLog("suite", "endday.log", EndDate.AddHours(15));
 
             _zipper.GetRiverSuiteData(Path.Combine(_workDirectory, "suite"), "RiverSuite", StartDate, EndDate);
 
-            Assert.Equal(new[] { "DocuBoardBLL.txt", "DocuBoardDAL.txt", "DocuBoardUI.txt" }, Collected("RiverSuite"));
+            Assert.Equal(new[] { "DocuBoardBLL.txt", "DocuBoardDAL.txt", "DocuBoardUI.txt", "endday.log" }, Collected("RiverSuite"));
         }
 
         [Fact]
@@ -112,9 +113,9 @@ namespace SupportCollector.Tests
             var rows = File.ReadAllLines(csvPath);
             Assert.Equal(3, rows.Length);
             Assert.StartsWith("27,", rows[1]);
-            Assert.Contains(",Microsoft-Windows-Kernel-Boot,boot,", rows[1]);
+            Assert.Contains(",Microsoft-Windows-Kernel-Boot,\"boot\",", rows[1]);
             Assert.StartsWith("1,", rows[2]);
-            Assert.Contains(",Microsoft-Windows-Power-Troubleshooter,wake,", rows[2]);
+            Assert.Contains(",Microsoft-Windows-Power-Troubleshooter,\"wake\",", rows[2]);
         }
     }
 }
