@@ -57,7 +57,7 @@ namespace SupportCollector.Helper
 
         public void GetData(string directoryPath, string applicationName)
         {
-            string destinationDirectoryPath = Path.Combine("C:\\TEMP\\Logs", applicationName);
+            string destinationDirectoryPath = Path.Combine(sourceDirectoryPath, applicationName);
 
             // Each application folder is emptied and recreated, so calling twice with the same
             // applicationName keeps only the second run's files.
@@ -86,7 +86,7 @@ namespace SupportCollector.Helper
 
         public void GetWinUdateData(string filePath, string applicationName)
         {
-            string destinationDirectoryPath = Path.Combine("C:\\TEMP\\Logs", applicationName);
+            string destinationDirectoryPath = Path.Combine(sourceDirectoryPath, applicationName);
 
             if (Directory.Exists(destinationDirectoryPath))
                 DeleteDirectory(destinationDirectoryPath);
@@ -104,7 +104,7 @@ namespace SupportCollector.Helper
 
         public void GetRiverSuiteData(string directoryPath, string applicationName, DateTime startDate, DateTime endDate)
         {
-            string destinationDirectoryPath = Path.Combine("C:\\TEMP\\Logs", applicationName);
+            string destinationDirectoryPath = Path.Combine(sourceDirectoryPath, applicationName);
 
             if (Directory.Exists(destinationDirectoryPath))
                 DeleteDirectory(destinationDirectoryPath);
@@ -144,7 +144,7 @@ namespace SupportCollector.Helper
 
         public void GetDataPeriod(string directoryPath, string applicationName, DateTime startDate, DateTime endDate)
         {
-            string destinationDirectoryPath = Path.Combine("C:\\TEMP\\Logs", applicationName);
+            string destinationDirectoryPath = Path.Combine(sourceDirectoryPath, applicationName);
 
             if (Directory.Exists(destinationDirectoryPath))
                 DeleteDirectory(destinationDirectoryPath);
@@ -166,7 +166,7 @@ namespace SupportCollector.Helper
 
         public void SaveBootTimeEntriesToCsv(DateTime startDate, DateTime endDate)
         {
-            string destinationDirectoryPath = Path.Combine("C:\\TEMP\\Logs", "Event Logs");
+            string destinationDirectoryPath = Path.Combine(sourceDirectoryPath, "Event Logs");
 
             if (Directory.Exists(destinationDirectoryPath))
                 DeleteDirectory(destinationDirectoryPath);
