@@ -165,8 +165,8 @@ namespace SupportCollector
             To = DateTime.Now;
             From = DateTime.Now.AddDays(-1);
 
-            SuiteInstalled = checker.IsSuitInstalled();
-            EnableSuite = checker.IsSuitInstalled();
+            SuiteInstalled = checker.IsSuiteInstalled();
+            EnableSuite = checker.IsSuiteInstalled();
 
             // An empty path means no agent; the agent's version and the G DATA API check both
             // depend on this path.
@@ -346,7 +346,7 @@ namespace SupportCollector
 
                 ProgressMessage = Resources.en.MainViewModel_CreateZipAsync_Lade_Reporting_Events;
                 await Task.Delay(100);
-                zipper.GetWinUdateData(Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\SoftwareDistribution\\ReportingEvents.log", "Windows Update");
+                zipper.GetWinUpdateData(Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\SoftwareDistribution\\ReportingEvents.log", "Windows Update");
                 ProgressBarValue = (double)currentOperation / totalOperations * 100;
             }
 

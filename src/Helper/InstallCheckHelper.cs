@@ -107,7 +107,7 @@ namespace SupportCollector.Helper
             return false;
         }
 
-        public bool IsSuitInstalled()
+        public bool IsSuiteInstalled()
         {
             var pathLog = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Zenvirix\\RiverSuite Inventory\\Logs";
             if (Directory.Exists(pathLog))

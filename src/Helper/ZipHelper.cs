@@ -84,7 +84,7 @@ namespace SupportCollector.Helper
             }
         }
 
-        public void GetWinUdateData(string filePath, string applicationName)
+        public void GetWinUpdateData(string filePath, string applicationName)
         {
             string destinationDirectoryPath = Path.Combine(sourceDirectoryPath, applicationName);
 

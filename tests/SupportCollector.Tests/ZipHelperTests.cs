@@ -80,14 +80,14 @@ namespace SupportCollector.Tests
         }
 
         [Fact]
-        public void GetWinUdateData_CopiesTheFile_AndLeavesTheFolderEmptyWhenItIsMissing()
+        public void GetWinUpdateData_CopiesTheFile_AndLeavesTheFolderEmptyWhenItIsMissing()
         {
             var file = WriteLog("win", "ReportingEvents.log", StartDate);
 
-            _zipper.GetWinUdateData(file, "Windows Update");
+            _zipper.GetWinUpdateData(file, "Windows Update");
             Assert.Equal(new[] { "ReportingEvents.log" }, Collected("Windows Update"));
 
-            _zipper.GetWinUdateData(Path.Combine(_workDirectory, "win", "missing.log"), "Windows Update");
+            _zipper.GetWinUpdateData(Path.Combine(_workDirectory, "win", "missing.log"), "Windows Update");
             Assert.Empty(Collected("Windows Update"));
         }
 
