@@ -1,6 +1,4 @@
 using System.Windows;
-using DevExpress.Mvvm.POCO;
-using SupportCollector.Helper;
 
 namespace SupportCollector
 {

@@ -1,13 +1,9 @@
 using DevExpress.Mvvm;
-using DevExpress.Mvvm.POCO;
 using SupportCollector.Helper;
 using System;
-using System.CodeDom.Compiler;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Security.Principal;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;

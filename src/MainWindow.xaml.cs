@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
@@ -6,8 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Navigation;
-using System.Windows.Shell;
-using DevExpress.Mvvm.POCO;
 using SupportCollector.Helper;
 
 namespace SupportCollector

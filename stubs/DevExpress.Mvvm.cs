@@ -1,5 +1,5 @@
 // Stand-in for the DevExpress MVVM package (DevExpress.Mvvm), which no registry here serves.
-// It holds only what SupportCollector calls: BindableBase, DelegateCommand and the POCO namespace.
+// It holds only what SupportCollector calls: BindableBase and DelegateCommand.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -49,8 +49,4 @@ namespace DevExpress.Mvvm
             _execute();
         }
     }
-}
-
-namespace DevExpress.Mvvm.POCO
-{
 }

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using Microsoft.Win32;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography;
 using System.ServiceProcess;
 
 namespace SupportCollector.Helper
