@@ -376,8 +376,7 @@ namespace SupportCollector
             await Task.Delay(100);
 
             // Opens the folder containing the archive, not the archive itself.
-            var locpath = System.IO.Path.GetDirectoryName(zipFilePath);
-            Process.Start(locpath);
+            Process.Start(Path.GetDirectoryName(zipFilePath));
         }
 
         /// <summary>
