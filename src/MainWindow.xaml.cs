@@ -24,7 +24,7 @@ namespace SupportCollector
         }
 
         /// <summary>
-        /// MouseMove handler; the XAML shown attaches only MouseEnter and MouseLeave.
+        /// MouseMove handler; MainWindow.xaml attaches only MouseEnter and MouseLeave.
         /// </summary>
         private void Grid_MouseMove(object sender, MouseEventArgs e)
         {

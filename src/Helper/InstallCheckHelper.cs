@@ -77,9 +77,9 @@ namespace SupportCollector.Helper
         public bool IsSupremoInstalled()
         {
 
-            var supremoFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + "\\Supremo\\Supremo.exe";
+            var supremoExePath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + "\\Supremo\\Supremo.exe";
 
-            if (File.Exists(supremoFolderPath))
+            if (File.Exists(supremoExePath))
                 return true;
 
             return false;
